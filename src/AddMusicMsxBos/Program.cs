@@ -28,6 +28,7 @@ namespace AddMusicMsxBos
 
             BinaryReader brom = new BinaryReader(new FileStream(romName, FileMode.Open));
             byte [] originalRom = brom.ReadBytes((int)brom.BaseStream.Length);
+            brom.Close();
 
             // dir stack, bottom addr
             originalRom[0x37] = 0x80;
